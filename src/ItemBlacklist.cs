@@ -1,10 +1,15 @@
+using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using HarmonyLib;
 using BepInEx;
 using BepInEx.Logging;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using System.Collections.Generic;
 using GameNetcodeStuff;
+using Lanrania;
+using RoR2;
 
 namespace ItemBlacklist
 {
@@ -17,6 +22,8 @@ namespace ItemBlacklist
         public static ItemBlacklist Instance;
         internal static ConfigHandler Config;
         private readonly Harmony harmony = new Harmony(PluginInfo.modGUID);
+        internal static readonly List<PickupIndex> printerBlacklist = new List<PickupIndex>();
+        internal static GameObject buttonPrefab;
 
         private void Awake()
         {
@@ -30,9 +37,91 @@ namespace ItemBlacklist
             // before its message is registered.
             ItemBlacklistNetworking.Init();
             Config = new ConfigHandler(base.Config);
+            IBConfig.DoConfig(base.Config);
+            HookManager.ApplyHooks(typeof(ItemBlacklist).Assembly);
+            RoR2Application.onLoad += OnGameLoaded;
             Logger.LogInfo("Plugin is loaded!");
             harmony.PatchAll();
         }
+
+        /// <summary>
+        /// Names only resolve once the catalogs exist, so the printer list, the button and the drop
+        /// rates wait for the game to load.
+        /// </summary>
+        private static void OnGameLoaded()
+        {
+            buttonPrefab = Addressables.LoadAssetAsync<GameObject>("UI/GenericButton.prefab").WaitForCompletion();
+            LoadPrinterBlacklist(null, EventArgs.Empty);
+            IBConfig.ibPrinterBlacklist.SettingChanged += LoadPrinterBlacklist;
+            DropRate.ApplyDropRateConfig();
+            IBConfig.dropRates.SettingChanged += DropRate.DropRates_SettingChanged;
+        }
+
+        private static void LoadPrinterBlacklist(object sender, EventArgs e)
+        {
+            printerBlacklist.Clear();
+            foreach (PickupIndex pickup in CreateStringArray(IBConfig.ibPrinterBlacklist.Value)
+                .SelectMany(name => GetItemDefs(name, false)).Select(def => PickupCatalog.FindPickupIndex(def.itemIndex)))
+                if (!printerBlacklist.Contains(pickup))
+                    printerBlacklist.Add(pickup);
+            if (Run.instance)
+                PickupDropTable.RegenerateAll(Run.instance);
+        }
+
+        /// <summary>
+        /// Splits a comma separated list with all whitespace dropped, so "Fuel Cell = 1.5" reads as
+        /// "FuelCell=1.5".
+        /// </summary>
+        public static string[] CreateStringArray(string list) => Regex.Replace(list, @"\s", "").Split(',', StringSplitOptions.RemoveEmptyEntries);
+
+        /// <summary>
+        /// Lower case letters and digits only, so case, spaces and punctuation don't count in a match.
+        /// </summary>
+        public static string ReformatString(string text) => new string(text.Where(char.IsLetterOrDigit).Select(char.ToLowerInvariant).ToArray());
+
+        public static bool ContainsString(string reformatted, string part) => reformatted.Contains(ReformatString(part));
+
+        /// <summary>
+        /// Items whose internal name is the whole name, or, unless exactOnly, whose English name
+        /// contains it.
+        /// </summary>
+        public static IEnumerable<ItemDef> GetItemDefs(string name, bool exactOnly) => FindDefs(ItemCatalog.allItemDefs, name, exactOnly, d => d.nameToken);
+
+        public static IEnumerable<EquipmentDef> GetEquipDefs(string name, bool exactOnly) => FindDefs(EquipmentCatalog.equipmentDefs, name, exactOnly, d => d.nameToken);
+
+        private static IEnumerable<T> FindDefs<T>(IEnumerable<T> defs, string name, bool exactOnly, Func<T, string> nameToken) where T : UnityEngine.Object
+            => defs.Where(d => ReformatString(d.name) == ReformatString(name) ||
+                (!exactOnly && ContainsString(ReformatString(Language.GetString(nameToken(d), "en")), name)));
+
+        public static string GetPickupName(PickupIndex pickup) => Language.GetString(PickupCatalog.GetPickupDef(pickup).nameToken, "en");
+
+        /// <summary>
+        /// The rule names of the pickups in the "Default blacklist" lists.
+        /// </summary>
+        public static IEnumerable<string> BuildItemRules()
+            => CreateStringArray(IBConfig.ibItemDefaults.Value).SelectMany(name => GetItemDefs(name, false)).Select(def => "Items." + def.name);
+
+        public static IEnumerable<string> BuildEquipRules()
+            => CreateStringArray(IBConfig.ibEquipDefaults.Value).SelectMany(name => GetEquipDefs(name, false)).Select(def => "Equipment." + def.name);
+
+        public static IEnumerable<string> BuildDroneRules()
+            => CreateStringArray(IBConfig.drone_defaults.Value).SelectMany(name => FindDefs(DroneCatalog.droneDefs, name, false, d => d.nameToken)).Select(def => "Drones." + def.name);
+
+        /// <summary>
+        /// Writes the local user's Off votes back into the "Default blacklist" lists by internal name,
+        /// so the next sign-in gives the same ballot.
+        /// </summary>
+        public static void SaveFromVotes()
+        {
+            PreGameRuleVoteController.Vote[] ballot = PreGameRuleVoteController.LocalUserBallotPersistenceManager.votesCache[LocalUserManager.GetFirstLocalUser()];
+            string[] off = RuleCatalog.allRuleDefs.Where(rule => ballot[rule.globalIndex].choiceValue == 1).Select(rule => rule.globalName).ToArray();
+            IBConfig.ibItemDefaults.Value = RuleNames(off, "Items.");
+            IBConfig.ibEquipDefaults.Value = RuleNames(off, "Equipment.");
+            IBConfig.drone_defaults.Value = RuleNames(off, "Drones.");
+        }
+
+        private static string RuleNames(string[] rules, string prefix)
+            => string.Join(", ", rules.Where(rule => rule.StartsWith(prefix)).Select(rule => rule.Substring(prefix.Length)));
 
         private System.Collections.IEnumerator WaitForItemSlotAndSend(PlayerControllerB player, GrabbableObject item)
         {
