@@ -39,15 +39,17 @@ namespace RoR2
     public class Console
     {
         /// <summary>
-        /// Runs the [ConCommand] method named by the line's first word, with the other words as its
-        /// arguments.
+        /// Runs the [ConCommand] method named by the line's first word, found in the game and the
+        /// assemblies built on it, with the other words as its arguments.
         /// </summary>
         public static void SubmitCmd(NetworkUser sender, string cmd)
         {
             List<string> words = cmd.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
             if (words.Count == 0)
                 return;
-            MethodInfo command = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+            string game = typeof(Console).Assembly.GetName().Name;
+            MethodInfo command = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetName().Name == game || a.GetReferencedAssemblies().Any(r => r.Name == game)).SelectMany(a => a.GetTypes())
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .FirstOrDefault(m => m.GetCustomAttribute<ConCommandAttribute>()?.commandName == words[0]);
             if (command == null)
@@ -252,6 +254,8 @@ namespace RoR2
             availableLunarItemDropList = new List<PickupIndex>(), availableEquipmentDropList = new List<PickupIndex>(),
             availableLunarEquipmentDropList = new List<PickupIndex>(), availableLunarCombinedDropList = new List<PickupIndex>();
 
+        // A change to the drop lists regenerates the drop tables.
+
         /// <summary>
         /// A run starts with every droppable item unlocked by someone, every droppable equipment and
         /// every drone, then builds its drop tables.
@@ -312,6 +316,7 @@ namespace RoR2
             }
             if (refreshLunars)
                 RebuildLunarCombinedDropList();
+            PickupDropTable.RegenerateAll(this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -325,6 +330,7 @@ namespace RoR2
                 refreshLunars = true;
             if (refreshLunars)
                 RebuildLunarCombinedDropList();
+            PickupDropTable.RegenerateAll(this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -342,6 +348,7 @@ namespace RoR2
             }
             if (refreshLunars)
                 RebuildLunarCombinedDropList();
+            PickupDropTable.RegenerateAll(this);
         }
 
         public void DisableEquipmentDrop(EquipmentIndex equipmentIndex)
@@ -351,6 +358,7 @@ namespace RoR2
             availableLunarEquipmentDropList.Remove(pickup);
             availableEquipment.Remove(equipmentIndex);
             RebuildLunarCombinedDropList();
+            PickupDropTable.RegenerateAll(this);
         }
     }
 
