@@ -1,7 +1,8 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using BepInEx.Configuration;
+using System.Reflection;
+using HarmonyLib;
 using CSync.Lib;
 using RiskOfOptions;
 using RiskOfOptions.Options;
@@ -36,9 +37,14 @@ namespace Tests
         }
 
         [Fact]
-        public void StartBindsConfigAndRegistersSyncedEntries()
+        public void StartBindsConfigPutsHooksInForceAndRegistersSyncedEntries()
         {
-            Game.Output();
+            Assert.Contains("Plugin is loaded!", Game.StartLog);
+            Assert.DoesNotContain("[Error", Game.StartLog);
+            foreach (MethodInfo hook in typeof(ItemBlacklist.Hooks).GetMethods(BindingFlags.NonPublic | BindingFlags.Static))
+                if (hook.GetCustomAttribute<Lanrania.HookAttribute>()?.type is System.Type type)
+                    Assert.NotNull(Harmony.GetPatchInfo(AccessTools.Method(type, hook.GetCustomAttribute<Lanrania.HookAttribute>().method)));
+            Assert.False(RoR2.RuleCatalog.HiddenTestItemsConvar());
             Assert.Contains(ItemBlacklist.ItemBlacklist.Config, ConfigManager.Registered);
             Assert.Equal("Shovel , Key", ItemBlacklist.ItemBlacklist.Config.blacklist.Value);
             Assert.Contains("Print Debug Info = false", Game.ConfigText());
