@@ -43,10 +43,8 @@ namespace BepInEx
         protected ManualLogSource Logger { get; }
         public ConfigFile Config { get; }
 
-        /// <summary>
-        /// The loader reads the plug-in's metadata, gives it a log source and a config file named
-        /// after its GUID, and lists it as loaded.
-        /// </summary>
+        // The loader reads the plug-in's metadata, gives it a log source and a config file named after its
+        // GUID, and lists it as loaded.
         protected BaseUnityPlugin()
         {
             BepInPlugin info = GetType().GetCustomAttribute<BepInPlugin>();
@@ -61,7 +59,7 @@ namespace BepInEx.Bootstrap
 {
     public static class Chainloader
     {
-        public static readonly Dictionary<string, BaseUnityPlugin> PluginInfos = new Dictionary<string, BaseUnityPlugin>();
+        public static readonly Dictionary<string, BaseUnityPlugin> PluginInfos = new();
     }
 }
 
@@ -100,9 +98,7 @@ namespace BepInEx.Configuration
             value = defaultValue;
         }
 
-        /// <summary>
-        /// A changed value is saved and announced, as BepInEx does.
-        /// </summary>
+        // A changed value is saved and announced, as BepInEx does.
         public T Value
         {
             get => value;
@@ -126,8 +122,8 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         private readonly string path;
-        private readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
-        private Dictionary<string, string> stored = new Dictionary<string, string>();
+        private readonly List<ConfigEntryBase> entries = new();
+        private Dictionary<string, string> stored = new();
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
@@ -145,9 +141,7 @@ namespace BepInEx.Configuration
             return entry;
         }
 
-        /// <summary>
-        /// Re-reads the file; each entry whose value changed raises SettingChanged.
-        /// </summary>
+        // Re-reads the file; each entry whose value changed raises SettingChanged.
         public void Reload()
         {
             Read();
@@ -200,9 +194,7 @@ namespace BepInEx.Logging
         public static ManualLogSource CreateLogSource(string sourceName) => new ManualLogSource(sourceName);
     }
 
-    /// <summary>
-    /// Writes each line to the console as "[Level  :Source] message".
-    /// </summary>
+    // Writes each line to the console as "[Level  :Source] message".
     public class ManualLogSource
     {
         private readonly string sourceName;

@@ -22,7 +22,7 @@ namespace CSync.Lib
 
     public static class ConfigManager
     {
-        public static readonly List<object> Registered = new List<object>();
+        public static readonly List<object> Registered = new();
         public static void Register<T>(T config) where T : SyncedConfig2<T> => Registered.Add(config);
     }
 }

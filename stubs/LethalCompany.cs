@@ -42,10 +42,8 @@ namespace GameNetcodeStuff
         public GrabbableObject[] ItemSlots = new GrabbableObject[4];
         public ulong playerClientId;
 
-        /// <summary>
-        /// The game's grab: the holder is set and GrabItem runs now; the item lands in a free slot a
-        /// frame later.
-        /// </summary>
+        // The game's grab: the holder is set and GrabItem runs now; the item lands in a free slot a frame
+        // later.
         public void GrabObject(GrabbableObject item)
         {
             item.playerHeldBy = this;

@@ -69,9 +69,7 @@ namespace MonoMod.Cil
             return true;
         }
 
-        /// <summary>
-        /// Marks the instruction at the cursor as a branch target.
-        /// </summary>
+        // Marks the instruction at the cursor as a branch target.
         public ILLabel MarkLabel()
         {
             ILLabel label = new ILLabel { label = Context.generator.DefineLabel() };
@@ -79,10 +77,8 @@ namespace MonoMod.Cil
             return label;
         }
 
-        /// <summary>
-        /// Moves before the labelled instruction; what is emitted there goes before it, and the label
-        /// stays on the instruction.
-        /// </summary>
+        // Moves before the labelled instruction; what is emitted there goes before it, and the label stays on
+        // the instruction.
         public void GotoLabel(ILLabel label) => Index = Context.Instrs.FindIndex(x => x.labels.Contains(label.label));
 
         public void Emit(CecilOpCode opcode, object operand = null)

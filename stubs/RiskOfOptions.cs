@@ -15,7 +15,7 @@ namespace RiskOfOptions
 
     public static class ModSettingsManager
     {
-        public static readonly List<BaseOption> options = new List<BaseOption>();
+        public static readonly List<BaseOption> options = new();
         public static Sprite icon;
         public static void AddOption(BaseOption option) => options.Add(option);
         public static void SetModIcon(Sprite sprite) => icon = sprite;

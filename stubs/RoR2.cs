@@ -38,10 +38,8 @@ namespace RoR2
 
     public class Console
     {
-        /// <summary>
-        /// Runs the [ConCommand] method named by the line's first word, found in the game and the
-        /// assemblies built on it, with the other words as its arguments.
-        /// </summary>
+        // Runs the [ConCommand] method named by the line's first word, found in the game and the assemblies
+        // built on it, with the other words as its arguments.
         public static void SubmitCmd(NetworkUser sender, string cmd)
         {
             List<string> words = cmd.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
@@ -116,7 +114,7 @@ namespace RoR2
     {
         public static ItemDef[] allItemDefs = new ItemDef[0];
         public static IEnumerable<ItemIndex> allItems => allItemDefs.Select(d => d.itemIndex);
-        public static ItemDef GetItemDef(ItemIndex i) => i >= 0 && (int)i < allItemDefs.Length ? allItemDefs[(int)i] : null;
+        public static ItemDef GetItemDef(ItemIndex i) => allItemDefs.ElementAtOrDefault((int)i);
         public static ItemIndex FindItemIndex(string name) => allItemDefs.FirstOrDefault(d => d.name == name)?.itemIndex ?? ItemIndex.None;
     }
 
@@ -124,14 +122,14 @@ namespace RoR2
     {
         public static EquipmentDef[] equipmentDefs = new EquipmentDef[0];
         public static IEnumerable<EquipmentIndex> allEquipment => equipmentDefs.Select(d => d.equipmentIndex);
-        public static EquipmentDef GetEquipmentDef(EquipmentIndex i) => i >= 0 && (int)i < equipmentDefs.Length ? equipmentDefs[(int)i] : null;
+        public static EquipmentDef GetEquipmentDef(EquipmentIndex i) => equipmentDefs.ElementAtOrDefault((int)i);
         public static EquipmentIndex FindEquipmentIndex(string name) => equipmentDefs.FirstOrDefault(d => d.name == name)?.equipmentIndex ?? EquipmentIndex.None;
     }
 
     public static class DroneCatalog
     {
         public static DroneDef[] droneDefs = new DroneDef[0];
-        public static DroneDef GetDroneDef(DroneIndex i) => i >= 0 && (int)i < droneDefs.Length ? droneDefs[(int)i] : null;
+        public static DroneDef GetDroneDef(DroneIndex i) => droneDefs.ElementAtOrDefault((int)i);
     }
 
     public static class ItemTierCatalog
@@ -143,7 +141,7 @@ namespace RoR2
     public static class PickupCatalog
     {
         public static PickupDef[] allPickups = new PickupDef[0];
-        public static PickupDef GetPickupDef(PickupIndex i) => i.value >= 0 && i.value < allPickups.Length ? allPickups[i.value] : null;
+        public static PickupDef GetPickupDef(PickupIndex i) => allPickups.ElementAtOrDefault(i.value);
         public static PickupIndex FindPickupIndex(ItemIndex i) => allPickups.FirstOrDefault(p => p.itemIndex == i && i != ItemIndex.None)?.pickupIndex ?? PickupIndex.none;
         public static PickupIndex FindPickupIndex(EquipmentIndex i) => allPickups.FirstOrDefault(p => p.equipmentIndex == i && i != EquipmentIndex.None)?.pickupIndex ?? PickupIndex.none;
         public static PickupIndex FindPickupIndex(string internalName) => allPickups.FirstOrDefault(p => p.internalName == internalName)?.pickupIndex ?? PickupIndex.none;
@@ -162,7 +160,7 @@ namespace RoR2
 
     public static class Language
     {
-        public static readonly Dictionary<string, string> english = new Dictionary<string, string>();
+        public static readonly Dictionary<string, string> english = new();
         public static string GetString(string token) => GetString(token, "en");
         public static string GetString(string token, string language) => token != null && english.TryGetValue(token, out string s) ? s : token;
     }
@@ -236,7 +234,7 @@ namespace RoR2
 
     public class Mask<T>
     {
-        private readonly HashSet<T> set = new HashSet<T>();
+        private readonly HashSet<T> set = new();
         public bool Contains(T i) => set.Contains(i);
         public void Add(T i) => set.Add(i);
         public bool Remove(T i) => set.Remove(i);
@@ -245,21 +243,19 @@ namespace RoR2
     public class Run : MonoBehaviour
     {
         public static Run instance;
-        public ItemMask availableItems = new ItemMask();
-        public EquipmentMask availableEquipment = new EquipmentMask();
-        public HashSet<DroneIndex> availableDrones = new HashSet<DroneIndex>();
-        public HashSet<UnlockableDef> unlockablesUnlockedByAnyUser = new HashSet<UnlockableDef>();
-        public List<PickupIndex> availableTier1DropList = new List<PickupIndex>(), availableTier2DropList = new List<PickupIndex>(),
-            availableTier3DropList = new List<PickupIndex>(), availableBossDropList = new List<PickupIndex>(),
-            availableLunarItemDropList = new List<PickupIndex>(), availableEquipmentDropList = new List<PickupIndex>(),
-            availableLunarEquipmentDropList = new List<PickupIndex>(), availableLunarCombinedDropList = new List<PickupIndex>();
+        public ItemMask availableItems = new();
+        public EquipmentMask availableEquipment = new();
+        public HashSet<DroneIndex> availableDrones = new();
+        public HashSet<UnlockableDef> unlockablesUnlockedByAnyUser = new();
+        public List<PickupIndex> availableTier1DropList = new(), availableTier2DropList = new(),
+            availableTier3DropList = new(), availableBossDropList = new(),
+            availableLunarItemDropList = new(), availableEquipmentDropList = new(),
+            availableLunarEquipmentDropList = new(), availableLunarCombinedDropList = new();
 
         // A change to the drop lists regenerates the drop tables.
 
-        /// <summary>
-        /// A run starts with every droppable item unlocked by someone, every droppable equipment and
-        /// every drone, then builds its drop tables.
-        /// </summary>
+        // A run starts with every droppable item unlocked by someone, every droppable equipment and every
+        // drone, then builds its drop tables.
         private void Awake()
         {
             instance = this;
@@ -364,7 +360,7 @@ namespace RoR2
 
     public abstract class PickupDropTable : ScriptableObject
     {
-        public static readonly List<PickupDropTable> instancesList = new List<PickupDropTable>();
+        public static readonly List<PickupDropTable> instancesList = new();
 
         protected PickupDropTable() => instancesList.Add(this);
 
@@ -374,9 +370,7 @@ namespace RoR2
 
         protected abstract WeightedSelection<UniquePickup> Selection { get; }
 
-        /// <summary>
-        /// Rolls the table's selection by weight; an empty selection gives none.
-        /// </summary>
+        // Rolls the table's selection by weight; an empty selection gives none.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public UniquePickup GeneratePickup(Xoroshiro128Plus rng)
             => Selection.Count == 0 ? new UniquePickup(PickupIndex.none) : Selection.Evaluate(rng.nextNormalizedFloat);
@@ -392,7 +386,7 @@ namespace RoR2
     public class BasicPickupDropTable : PickupDropTable
     {
         public float tier1Weight, tier2Weight, tier3Weight, bossWeight, lunarItemWeight, equipmentWeight;
-        public WeightedSelection<UniquePickup> selector = new WeightedSelection<UniquePickup>();
+        public WeightedSelection<UniquePickup> selector = new();
         protected override WeightedSelection<UniquePickup> Selection => selector;
         public override void Regenerate(Run run) => GenerateWeightedSelection(run);
 
@@ -411,7 +405,7 @@ namespace RoR2
 
     public class ArenaMonsterItemDropTable : PickupDropTable
     {
-        public WeightedSelection<UniquePickup> selector = new WeightedSelection<UniquePickup>();
+        public WeightedSelection<UniquePickup> selector = new();
         protected override WeightedSelection<UniquePickup> Selection => selector;
         public override void Regenerate(Run run) => GenerateWeightedSelection(run);
 
@@ -426,7 +420,7 @@ namespace RoR2
 
     public class DoppelgangerDropTable : PickupDropTable
     {
-        public WeightedSelection<UniquePickup> selector = new WeightedSelection<UniquePickup>();
+        public WeightedSelection<UniquePickup> selector = new();
         protected override WeightedSelection<UniquePickup> Selection => selector;
         public override void Regenerate(Run run) => GenerateWeightedSelection();
 
@@ -440,7 +434,7 @@ namespace RoR2
 
     public class FreeChestDropTable : PickupDropTable
     {
-        public WeightedSelection<UniquePickup> selector = new WeightedSelection<UniquePickup>();
+        public WeightedSelection<UniquePickup> selector = new();
         protected override WeightedSelection<UniquePickup> Selection => selector;
         public override void Regenerate(Run run) => RebuildSelection();
 
@@ -455,7 +449,7 @@ namespace RoR2
     public class ExplicitPickupDropTable : PickupDropTable
     {
         public PickupIndex[] pickupEntries = new PickupIndex[0];
-        public WeightedSelection<UniquePickup> weightedSelection = new WeightedSelection<UniquePickup>();
+        public WeightedSelection<UniquePickup> weightedSelection = new();
         protected override WeightedSelection<UniquePickup> Selection => weightedSelection;
         public override void Regenerate(Run run) => GenerateWeightedSelection();
 
@@ -491,10 +485,8 @@ namespace RoR2
 
     public static class PickupDropletController
     {
-        /// <summary>
-        /// Every droplet created, in order, so the host can see what came out.
-        /// </summary>
-        public static readonly List<GenericPickupController.CreatePickupInfo> created = new List<GenericPickupController.CreatePickupInfo>();
+        // Every droplet created, in order, so the host can see what came out.
+        public static readonly List<GenericPickupController.CreatePickupInfo> created = new();
 
         public static void CreatePickupDroplet(GenericPickupController.CreatePickupInfo info) => created.Add(info);
 
@@ -503,13 +495,11 @@ namespace RoR2
 
     public class BossGroup : MonoBehaviour
     {
-        public List<PickupDropTable> bossDropTables = new List<PickupDropTable>();
-        public List<UniquePickup> bossDrops = new List<UniquePickup>();
+        public List<PickupDropTable> bossDropTables = new();
+        public List<UniquePickup> bossDrops = new();
         public Xoroshiro128Plus rng = new Xoroshiro128Plus(1);
 
-        /// <summary>
-        /// Drops a known boss drop if there is one, else a roll of a boss drop table, else a tier-2 item.
-        /// </summary>
+        // Drops a known boss drop if there is one, else a roll of a boss drop table, else a tier-2 item.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DropRewards()
         {
@@ -577,16 +567,14 @@ namespace RoR2
         public Recipe bestFitRecipe;
         public NetworkUIPromptController networkUIPromptController;
 
-        /// <summary>
-        /// Crafts the recipe's result for the participant, as a droplet.
-        /// </summary>
+        // Crafts the recipe's result for the participant, as a droplet.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnConfirmServer() => PickupDropletController.CreatePickupDroplet(new UniquePickup(bestFitRecipe.result));
     }
 
     public static class Chat
     {
-        public static readonly List<string> log = new List<string>();
+        public static readonly List<string> log = new();
 
         public abstract class ChatMessageBase
         {
@@ -599,9 +587,7 @@ namespace RoR2
             public override string ConstructChatString() => Language.GetString(baseToken);
         }
 
-        /// <summary>
-        /// Shows the line to every player: recorded and printed.
-        /// </summary>
+        // Shows the line to every player: recorded and printed.
         public static void SendBroadcastChat(ChatMessageBase message)
         {
             log.Add(message.ConstructChatString());
@@ -622,7 +608,7 @@ namespace RoR2
         public string globalName;
         public int globalIndex;
         public bool hideLobbyDisplay;
-        public readonly List<RuleChoiceDef> choices = new List<RuleChoiceDef>();
+        public readonly List<RuleChoiceDef> choices = new();
 
         // Choice 0 is On and choice 1 is Off.
         public RuleDef(string globalName)
@@ -647,13 +633,13 @@ namespace RoR2
     public class RuleCategoryDef
     {
         public string displayToken, subtitleToken;
-        public readonly List<RuleDef> children = new List<RuleDef>();
+        public readonly List<RuleDef> children = new();
     }
 
     public static class RuleCatalog
     {
-        public static readonly List<RuleDef> allRuleDefs = new List<RuleDef>();
-        public static readonly List<RuleCategoryDef> allCategoryDefs = new List<RuleCategoryDef>();
+        public static readonly List<RuleDef> allRuleDefs = new();
+        public static readonly List<RuleCategoryDef> allCategoryDefs = new();
 
         // The stand-in's convar for showing hidden test items is on.
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -661,10 +647,7 @@ namespace RoR2
 
         public static RuleDef FindRuleDef(string ruleName) => allRuleDefs.Find(r => r.globalName == ruleName);
 
-        /// <summary>
-        /// Builds a rule for each item, equipment and drone; hidden test items only while the convar
-        /// says so.
-        /// </summary>
+        // Builds a rule for each item, equipment and drone; hidden test items only while the convar says so.
         internal static void Init()
         {
             RuleCategoryDef items = new RuleCategoryDef { displayToken = "RULE_HEADER_ITEMSANDEQUIPMENT", subtitleToken = "RULE_HEADER_ITEMSANDEQUIPMENT_SUBTITLE" };
@@ -685,13 +668,11 @@ namespace RoR2
 
     public static class LocalUserManager
     {
-        public static readonly List<LocalUser> readOnlyLocalUsersList = new List<LocalUser>();
+        public static readonly List<LocalUser> readOnlyLocalUsersList = new();
 
         public static LocalUser GetFirstLocalUser() => readOnlyLocalUsersList.FirstOrDefault();
 
-        /// <summary>
-        /// A local user signing in; the lobby's ballot keeper hears of it.
-        /// </summary>
+        // A local user signing in; the lobby's ballot keeper hears of it.
         public static LocalUser SignIn()
         {
             LocalUser user = new LocalUser();
@@ -713,7 +694,7 @@ namespace RoR2
 
         public static class LocalUserBallotPersistenceManager
         {
-            public static readonly Dictionary<LocalUser, Vote[]> votesCache = new Dictionary<LocalUser, Vote[]>();
+            public static readonly Dictionary<LocalUser, Vote[]> votesCache = new();
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void OnLocalUserSignIn(LocalUser localUser) => votesCache[localUser] = CreateBallot();
@@ -723,7 +704,7 @@ namespace RoR2
     public class RuleCategoryController : MonoBehaviour
     {
         public RuleCategoryDef currentCategory;
-        public List<RuleDef> rulesToDisplay = new List<RuleDef>();
+        public List<RuleDef> rulesToDisplay = new();
         public GameObject popoutPanelInstance;
         private GridLayoutGroup popoutGrid;
 
@@ -734,9 +715,7 @@ namespace RoR2
             SetupGridVoteDisplayPopout();
         }
 
-        /// <summary>
-        /// Builds the popout panel: Canvas/Main holds the vote grid.
-        /// </summary>
+        // Builds the popout panel: Canvas/Main holds the vote grid.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetupGridVoteDisplayPopout()
         {
@@ -763,9 +742,7 @@ namespace RoR2
     {
         public static event Action onLoad;
 
-        /// <summary>
-        /// The game loads its content: the catalogs, then the rule catalog, then onLoad.
-        /// </summary>
+        // The game loads its content: the catalogs, then the rule catalog, then onLoad.
         public static void Load()
         {
             GameContent.Load();
@@ -774,9 +751,7 @@ namespace RoR2
         }
     }
 
-    /// <summary>
-    /// The stand-in's own content set.
-    /// </summary>
+    // The stand-in's own content set.
     internal static class GameContent
     {
         public const string BossTableKey = "e8e31c877dc522b4b98af0137822dd9b";
@@ -876,7 +851,7 @@ namespace RoR2.UI
 {
     public class HGButton : MonoBehaviour
     {
-        public UnityEvent onClick = new UnityEvent();
+        public UnityEvent onClick = new();
         public bool selectOnPointerEnter = true;
     }
 

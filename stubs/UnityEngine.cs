@@ -20,9 +20,7 @@ namespace UnityEngine
                 go.components.ForEach(c => c.destroyed = true);
         }
 
-        /// <summary>
-        /// Copies the hierarchy's names and component types; components start fresh, as from a prefab.
-        /// </summary>
+        // Copies the hierarchy's names and component types; components start fresh, as from a prefab.
         public static GameObject Instantiate(GameObject original, Transform parent)
         {
             GameObject copy = new GameObject(original.name);
@@ -42,7 +40,7 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
-        internal readonly List<Component> components = new List<Component>();
+        internal readonly List<Component> components = new();
         public Transform transform { get; }
 
         public GameObject(string name = "GameObject")
@@ -53,9 +51,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        /// <summary>
-        /// Unity runs a component's Awake as soon as it is added.
-        /// </summary>
+        // Unity runs a component's Awake as soon as it is added.
         public Component AddComponent(Type type)
         {
             Component c = (Component)Activator.CreateInstance(type);
@@ -77,7 +73,7 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        internal readonly List<Transform> children = new List<Transform>();
+        internal readonly List<Transform> children = new();
 
         public void SetParent(Transform parent)
         {
@@ -101,20 +97,16 @@ namespace UnityEngine
 
     public class MonoBehaviour : Component
     {
-        private static readonly List<IEnumerator> running = new List<IEnumerator>();
+        private static readonly List<IEnumerator> running = new();
 
-        /// <summary>
-        /// Runs the routine to its first yield; StepFrame moves it on.
-        /// </summary>
+        // Runs the routine to its first yield; StepFrame moves it on.
         public void StartCoroutine(IEnumerator routine)
         {
             if (routine.MoveNext())
                 running.Add(routine);
         }
 
-        /// <summary>
-        /// Called by the host once a frame: each running coroutine takes one step.
-        /// </summary>
+        // Called by the host once a frame: each running coroutine takes one step.
         public static void StepFrame()
         {
             foreach (IEnumerator routine in running.ToArray())
@@ -199,10 +191,8 @@ namespace UnityEngine.AddressableAssets
 {
     public static class Addressables
     {
-        /// <summary>
-        /// The game's assets by key, filled as its content loads.
-        /// </summary>
-        public static readonly Dictionary<object, Object> assets = new Dictionary<object, Object>();
+        // The game's assets by key, filled as its content loads.
+        public static readonly Dictionary<object, Object> assets = new();
 
         public static AsyncOperationHandle<T> LoadAssetAsync<T>(object key) where T : Object => new AsyncOperationHandle<T>((T)assets[key]);
     }

@@ -10,12 +10,12 @@ namespace Unity.Netcode
         public bool IsHost;
         public bool IsListening;
         public ulong LocalClientId;
-        public NetworkSpawnManager SpawnManager = new NetworkSpawnManager();
+        public NetworkSpawnManager SpawnManager = new();
     }
 
     public class NetworkSpawnManager
     {
-        public readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
+        public readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new();
     }
 
     public class NetworkObject : MonoBehaviour

@@ -10,33 +10,35 @@ namespace Tests
 {
     public class DropTests
     {
+        // The game starts before the first test that uses it.
+        public DropTests() => Output();
+
         private static GenericPickupController.CreatePickupInfo LastDrop => PickupDropletController.created.Last();
 
-        private static float Weight(WeightedSelection<UniquePickup> selection, string item)
-            => selection.choices.Take(selection.Count).First(c => c.value.pickupIndex == Pickup(item)).weight;
+        private static float Weight(string table, string item)
+        {
+            WeightedSelection<UniquePickup> selection = ItemBlacklist.DropRate.GetSelector(Table<PickupDropTable>(table));
+            return selection.choices.Take(selection.Count).First(c => c.value.pickupIndex == Pickup(item)).weight;
+        }
 
         [Fact]
         public void DropRateConfigResolvesWarnsAndRewrites()
         {
-            Assert.Contains("Found Fuel Cell = 1.5", StartLog);
-            Assert.Contains("Found Soldier's Syringe = 3", StartLog);
-            Assert.Contains("Found Sawmerang = 2", StartLog);
-            Assert.Contains("\"nonsense\" is an invalid format", StartLog);
-            Assert.Contains("\"a=1=2\" is an invalid format", StartLog);
-            Assert.Contains("failed to find a match for nosuch=2", StartLog);
-            Assert.Contains("duplicate Fuel Cell from ChargeCell=2, ignoring", StartLog);
+            foreach (string line in new[] { "Found Fuel Cell = 1.5", "Found Soldier's Syringe = 3", "Found Sawmerang = 2", "\"nonsense\" is an invalid format",
+                "\"a=1=2\" is an invalid format", "failed to find a match for nosuch=2", "duplicate Fuel Cell from ChargeCell=2, ignoring" })
+                Assert.Contains(line, StartLog);
             Assert.Contains("Pickups = ChargeCell = 1.5, Syringe=3, Saw=2, Knurl=4, nonsense", ConfigText());
         }
 
         [Fact]
         public void DropRatesMultiplyEveryTablesWeights()
         {
-            Assert.Equal(0.8f * 3, Weight(Table<BasicPickupDropTable>("dtChest1").selector, "Syringe"), 4);
-            Assert.Equal(0.2f * 1.5f, Weight(Table<BasicPickupDropTable>("dtChest1").selector, "ChargeCell"), 4);
-            Assert.Equal(0.8f * 3, Weight(Table<ArenaMonsterItemDropTable>("dtArena").selector, "Syringe"), 4);
-            Assert.Equal(1.5f, Weight(Table<DoppelgangerDropTable>("dtDoppelganger").selector, "ChargeCell"), 4);
-            Assert.Equal(4f, Weight(Table<ExplicitPickupDropTable>("dtBossExplicit").weightedSelection, "Knurl"), 4);
-            Assert.Equal(3f, Weight(Table<FreeChestDropTable>("dtFreeChest").selector, "Syringe"), 4);
+            Assert.Equal(0.8f * 3, Weight("dtChest1", "Syringe"), 4);
+            Assert.Equal(0.2f * 1.5f, Weight("dtChest1", "ChargeCell"), 4);
+            Assert.Equal(0.8f * 3, Weight("dtArena", "Syringe"), 4);
+            Assert.Equal(1.5f, Weight("dtDoppelganger", "ChargeCell"), 4);
+            Assert.Equal(4f, Weight("dtBossExplicit", "Knurl"), 4);
+            Assert.Equal(3f, Weight("dtFreeChest", "Syringe"), 4);
         }
 
         [Fact]
@@ -44,15 +46,15 @@ namespace Tests
         {
             string rates = ItemBlacklist.IBConfig.dropRates.Value;
             Reload("Pickups", "Gasoline = 5");
-            Assert.Equal(4f, Weight(Table<BasicPickupDropTable>("dtChest1").selector, "Gasoline"), 4);
-            Assert.Equal(0.8f, Weight(Table<BasicPickupDropTable>("dtChest1").selector, "Syringe"), 4);
+            Assert.Equal(4f, Weight("dtChest1", "Gasoline"), 4);
+            Assert.Equal(0.8f, Weight("dtChest1", "Syringe"), 4);
 
             MethodBase doppelganger = AccessTools.Method(typeof(DoppelgangerDropTable), "GenerateWeightedSelection");
             Reload("Pickups", " ");
             Assert.Null(Harmony.GetPatchInfo(doppelganger)?.Prefixes.FirstOrDefault());
             Reload("Pickups", rates);
             Assert.Single(Harmony.GetPatchInfo(doppelganger).Prefixes);
-            Assert.Equal(3f, Weight(Table<FreeChestDropTable>("dtFreeChest").selector, "Syringe"), 4);
+            Assert.Equal(3f, Weight("dtFreeChest", "Syringe"), 4);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using GameNetcodeStuff;
 using ItemBlacklist;
 using Unity.Netcode;
@@ -39,11 +40,7 @@ namespace Tests
             return item;
         }
 
-        private static void Frames(int count)
-        {
-            for (int i = 0; i < count; i++)
-                MonoBehaviour.StepFrame();
-        }
+        private static void Frames(int count) => Enumerable.Range(0, count).ToList().ForEach(_ => MonoBehaviour.StepFrame());
 
         [Fact]
         public void GrabbedBlacklistedItemIsDestroyedInItsSlot()
@@ -55,9 +52,7 @@ namespace Tests
             Frames(3);
             ItemBlacklist.ItemBlacklist.Config.debugMode.Value = false;
 
-            Assert.True(key == null);
-            Assert.DoesNotContain(key, player.ItemSlots);
-            Assert.Contains(flashlight, player.ItemSlots);
+            Assert.True(key == null && !player.ItemSlots.Contains(key) && player.ItemSlots.Contains(flashlight));
             Assert.Contains("Detected item. itemName: Flashlight", Game.Output());
         }
 
