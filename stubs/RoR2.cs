@@ -57,7 +57,7 @@ namespace RoR2
         }
     }
 
-    public readonly record struct PickupIndex(int value)
+    public record struct PickupIndex(int value)
     {
         public static readonly PickupIndex none = new PickupIndex(-1);
     }
