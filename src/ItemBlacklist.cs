@@ -22,7 +22,7 @@ namespace ItemBlacklist
         public static ItemBlacklist Instance;
         internal static ConfigHandler Config;
         private readonly Harmony harmony = new Harmony(PluginInfo.modGUID);
-        internal static readonly List<PickupIndex> printerBlacklist = new();
+        internal static readonly List<PickupIndex> printerBlacklist = new List<PickupIndex>();
         internal static GameObject buttonPrefab;
 
         private void Awake()

@@ -252,8 +252,6 @@ namespace RoR2
             availableLunarItemDropList = new(), availableEquipmentDropList = new(),
             availableLunarEquipmentDropList = new(), availableLunarCombinedDropList = new();
 
-        // A change to the drop lists regenerates the drop tables.
-
         // A run starts with every droppable item unlocked by someone, every droppable equipment and every
         // drone, then builds its drop tables.
         private void Awake()
@@ -297,6 +295,7 @@ namespace RoR2
             return def != null && (availableItems.Contains(def.itemIndex) || availableEquipment.Contains(def.equipmentIndex));
         }
 
+        // Each change to the drop lists regenerates the drop tables.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void EnableItemDrop(ItemIndex itemIndex)
         {
@@ -766,15 +765,11 @@ namespace RoR2
 
         internal static void Load()
         {
-            ItemTierCatalog.itemTierDefs = new[]
+            ItemTier[] tiers = { ItemTier.Tier1, ItemTier.Tier2, ItemTier.Tier3, ItemTier.Lunar, ItemTier.Boss, ItemTier.Consumed };
+            ItemTierCatalog.itemTierDefs = tiers.Select((t, i) => new ItemTierDef
             {
-                new ItemTierDef { tier = ItemTier.Tier1, isDroppable = true, darkColorIndex = ColorCatalog.ColorIndex.Tier1ItemDark },
-                new ItemTierDef { tier = ItemTier.Tier2, isDroppable = true, darkColorIndex = ColorCatalog.ColorIndex.Tier2ItemDark },
-                new ItemTierDef { tier = ItemTier.Tier3, isDroppable = true, darkColorIndex = ColorCatalog.ColorIndex.Tier3ItemDark },
-                new ItemTierDef { tier = ItemTier.Lunar, isDroppable = true, darkColorIndex = ColorCatalog.ColorIndex.LunarItemDark },
-                new ItemTierDef { tier = ItemTier.Boss, isDroppable = true, darkColorIndex = ColorCatalog.ColorIndex.BossItemDark },
-                new ItemTierDef { tier = ItemTier.Consumed, isDroppable = false, darkColorIndex = ColorCatalog.ColorIndex.Tier1ItemDark },
-            };
+                tier = t, isDroppable = t != ItemTier.Consumed, darkColorIndex = ColorCatalog.ColorIndex.Tier1ItemDark + Math.Min(i, 4),
+            }).ToArray();
             UnlockableDef clover = new UnlockableDef { name = "Items.Clover" };
             (string name, string english, ItemTier tier)[] items =
             {

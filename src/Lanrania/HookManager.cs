@@ -41,7 +41,7 @@ namespace Lanrania
     public static class HookManager
     {
         private static readonly Harmony harmony = new Harmony("Lanrania.HookManager");
-        private static readonly Dictionary<MethodBase, List<Delegate>> hooks = new();
+        private static readonly Dictionary<MethodBase, List<Delegate>> hooks = new Dictionary<MethodBase, List<Delegate>>();
 
         // Set while a chain calls the method itself, so the next prefix lets the original body run.
         [ThreadStatic]
