@@ -42,6 +42,7 @@ namespace Lanrania
     {
         private static readonly Harmony harmony = new Harmony("Lanrania.HookManager");
         private static readonly Dictionary<MethodBase, List<Delegate>> hooks = new Dictionary<MethodBase, List<Delegate>>();
+        private static readonly Dictionary<Type, Func<Func<object[], object>, Delegate>> origBuilders = new Dictionary<Type, Func<Func<object[], object>, Delegate>>();
 
         // Set while a chain calls the method itself, so the next prefix lets the original body run.
         [ThreadStatic]
@@ -173,16 +174,23 @@ namespace Lanrania
         }
 
         /// <summary>
-        /// Builds a delegate of the hook's orig type that hands its arguments to next.
+        /// Builds a delegate of the hook's orig type that hands its arguments to next. The builder is
+        /// compiled once per orig type, since chains run on every call of a hooked method.
         /// </summary>
         private static Delegate Orig(Type delegateType, Func<object[], object> next)
         {
-            MethodInfo invoke = delegateType.GetMethod("Invoke");
-            ParameterExpression[] parameters = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
-            Expression call = Expression.Invoke(Expression.Constant(next),
-                Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object)))));
-            Expression body = invoke.ReturnType == typeof(void) ? call : Expression.Convert(call, invoke.ReturnType);
-            return Expression.Lambda(delegateType, body, parameters).Compile();
+            if (!origBuilders.TryGetValue(delegateType, out Func<Func<object[], object>, Delegate> build))
+            {
+                MethodInfo invoke = delegateType.GetMethod("Invoke");
+                ParameterExpression nextParameter = Expression.Parameter(typeof(Func<object[], object>));
+                ParameterExpression[] parameters = invoke.GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+                Expression call = Expression.Invoke(nextParameter,
+                    Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object)))));
+                Expression body = invoke.ReturnType == typeof(void) ? call : Expression.Convert(call, invoke.ReturnType);
+                origBuilders[delegateType] = build = Expression.Lambda<Func<Func<object[], object>, Delegate>>(
+                    Expression.Lambda(delegateType, body, parameters), nextParameter).Compile();
+            }
+            return build(next);
         }
     }
 }
