@@ -589,8 +589,9 @@ namespace RoR2
         // Shows the line to every player: recorded and printed.
         public static void SendBroadcastChat(ChatMessageBase message)
         {
-            log.Add(message.ConstructChatString());
-            Debug.Log(message.ConstructChatString());
+            string line = message.ConstructChatString();
+            log.Add(line);
+            Debug.Log(line);
         }
     }
 
