@@ -37,7 +37,7 @@ namespace ItemBlacklist
         }
 
         [Hook(typeof(PreGameRuleVoteController.LocalUserBallotPersistenceManager), "OnLocalUserSignIn")]
-        private static void SignedIn_On_PreGameRuleVoteManager_OnLocalUserSignIn(Action<LocalUser> orig, LocalUser localUser)
+        private static void SignedIn_On_LocalUserBallotPersistenceManager_OnLocalUserSignIn(Action<LocalUser> orig, LocalUser localUser)
         {
             // Run the original first, so the ballot written below replaces whatever it cached for
             // this user.
@@ -144,7 +144,7 @@ namespace ItemBlacklist
 
         #region Banned Explicit Drop Fix
         [Hook(typeof(ExplicitPickupDropTable), "GenerateWeightedSelection")]
-        private static void FilterExplicit_On_BasicPickupDropTable_GenerateWeightedSelection(Action<ExplicitPickupDropTable> orig, ExplicitPickupDropTable self)
+        private static void FilterExplicit_On_ExplicitPickupDropTable_GenerateWeightedSelection(Action<ExplicitPickupDropTable> orig, ExplicitPickupDropTable self)
         {
             orig(self);
 
@@ -245,7 +245,7 @@ namespace ItemBlacklist
         }
 
         [Hook(typeof(PickupDropTable), nameof(PickupDropTable.GeneratePickup))]
-        private static UniquePickup MuteEmptyExplicit_On_PickupDropTable_GenerateDrop(Func<PickupDropTable, Xoroshiro128Plus, UniquePickup> orig, PickupDropTable self, Xoroshiro128Plus rng)
+        private static UniquePickup MuteEmptyExplicit_On_PickupDropTable_GeneratePickup(Func<PickupDropTable, Xoroshiro128Plus, UniquePickup> orig, PickupDropTable self, Xoroshiro128Plus rng)
         {
             // An empty explicit table yields none instead of calling the original selection.
             if (self is ExplicitPickupDropTable table && table.weightedSelection.Count == 0)
@@ -386,7 +386,7 @@ namespace ItemBlacklist
         #region UI
 
         [Hook(typeof(RuleCategoryController),nameof(RuleCategoryController.SetupGridVoteDisplayPopout))]
-        private static void ScaleSize_IL_RuleCategoryController_SetData(ILContext il)
+        private static void ScaleSize_IL_RuleCategoryController_SetupGridVoteDisplayPopout(ILContext il)
         {
             ILCursor c = new ILCursor(il);
 

@@ -157,7 +157,7 @@ namespace ItemBlacklist
         }
         
         [HarmonyPatch(typeof(GrabbableObject), "GrabItem")]
-        internal class EquipItemPatch
+        internal class GrabItemPatch
         {
             [HarmonyPostfix]
             static void Postfix(GrabbableObject __instance)
