@@ -170,7 +170,6 @@ namespace ItemBlacklist
                 }
 
                 string itemName = __instance.itemProperties.itemName;
-                string itemNameOriginal = __instance.name;
 
                 // Only the local list is checked here as a pre-filter; the host repeats the check
                 // with its own synced list.
