@@ -1,10 +1,6 @@
-using HGCSharpUtils;
 using BepInEx.Configuration;
-using static HGCSharpUtils.Utils;
 using UnityEngine;
 using RoR2;
-using static HGCSharpUtils.FrameController;
-using static ItemBlacklist.LogWrapper;
 using RoR2.UI;
 
 namespace ItemBlacklist
